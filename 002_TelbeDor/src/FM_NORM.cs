@@ -171,7 +171,7 @@ public sealed class FM_NORM
 		this.header = new FM_NORM.NORM_HEADER();
 		if(!bare)
 		{
-			this.header.id.file_id = (UInt16)FM_FILE_ID.FILE_NORM;
+			this.header.id.file_id = (UInt16)FILE_ID.NORMALS_FIL;
 			this.header.id.major_ver = FM_NORM.FM_NORM_MAJOR_VER;
 			this.header.id.minor_ver = FM_NORM.FM_NORM_MINOR_VER;
 		}
@@ -306,7 +306,7 @@ public sealed class FM_NORM
 			{
 				file_header = HeaderFromArray(reader.ReadBytes(FM_NORM.FM_NORM_SIZE));
 				// The id check is the only validation, and the version bytes are not compared.
-				if(file_header.id.file_id == (UInt16)FM_FILE_ID.FILE_NORM)
+				if(file_header.id.file_id == (UInt16)FILE_ID.NORMALS_FIL)
 				{ this.header = file_header; }
 				else
 				{ retval = false; }

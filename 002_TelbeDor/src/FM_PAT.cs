@@ -281,7 +281,7 @@ public sealed class FM_PAT
 	{
 		this.header = new FM_PAT.PAT_HEADER();
 		// The file id is set unconditionally, since there is no bare variant.
-		header.id.file_id = (UInt16)FM_FILE_ID.FILE_PAT;
+		header.id.file_id = (UInt16)FILE_ID.PATIENTS_FIL;
 		this.header.id.major_ver = FM_PAT.FM_PAT_MAJOR_VER;
 		this.header.id.minor_ver = FM_PAT.FM_PAT_MINOR_VER;
 		this.records = new List<FM_PAT.PAT_RECORD>();

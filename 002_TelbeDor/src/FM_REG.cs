@@ -104,7 +104,7 @@ namespace TelbeDor
 		{
 			header = new REG_HEADER();
 			if (!bare) {
-				header.id.file_id = (ushort)FileType.REG;
+				header.id.file_id = (ushort)FILE_ID.REGIONS_FIL;
 				header.id.major_ver = FM_REG_MAJOR_VER;
 				header.id.minor_ver = FM_REG_MINOR_VER;
 			}
@@ -262,7 +262,7 @@ namespace TelbeDor
 
 				if (fine) {
 					next_header = HeaderFromArray(br.ReadBytes(FM_REG_SIZE));
-					if (next_header.id.file_id == (ushort)FileType.REG)	{
+					if (next_header.id.file_id == (ushort)FILE_ID.REGIONS_FIL)	{
 						header = next_header;
 					} else {
 						fine = false;
@@ -297,7 +297,7 @@ namespace TelbeDor
 									next_record.lean += next_sub_record.lean;
 								}
 							}
-							next_record.shape = (byte)RegionShape.Complex ;
+							next_record.shape = (byte)REG_SHAPE.Complex ;
 						}
 						// Records with both a blank type name and type number zero are treated as
 						// empty slots and dropped.

@@ -206,7 +206,7 @@ namespace TelbeDor
 		public FM_SCD()
 		{
 			header = new SCD_HEADER();
-			header.id.file_id = (ushort)FileType.SCD;
+			header.id.file_id = (ushort)FILE_ID.SCDFILE;
 			header.id.major_ver = FM_SCD_MAJOR_VER;
 			header.id.minor_ver = FM_SCD_MINOR_VER;
 		}

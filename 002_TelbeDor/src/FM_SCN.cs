@@ -103,7 +103,7 @@ namespace TelbeDor
 		{
 			header = new SCAN_HEADER();
 			if (!bare) {
-				header.id.file_id = (ushort)FileType.SCN;
+				header.id.file_id = (ushort)FILE_ID.SCANS_FIL;
 				header.id.major_ver = FM_SCN_MAJOR_VER;
 				header.id.minor_ver = FM_SCN_MINOR_VER;
 			}

@@ -13,6 +13,7 @@ namespace TelbeDor
         Quadrilateral,
         Triangle,
         Circle,
-        UserDefined
+        UserDefined,
+        Complex
     }
 }
