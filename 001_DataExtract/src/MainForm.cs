@@ -131,8 +131,9 @@ namespace Data_Extract
                 using (StreamWriter writer = new StreamWriter(Path.Combine(output, names[t] + ".txt")))
                 {
                     files++;
+                    List<FieldInfo> fields = Fields(tables[t].GetType().GetGenericArguments()[0]);
                     List<string> columns = new List<string>();
-                    foreach (FieldInfo field in Fields(tables[t].GetType().GetGenericArguments()[0]))
+                    foreach (FieldInfo field in fields)
                     {
                         columns.Add(field.Name);
                     }
@@ -145,7 +146,7 @@ namespace Data_Extract
                             break;
                         }
                         columns.Clear();
-                        foreach (FieldInfo field in Fields(record.GetType()))
+                        foreach (FieldInfo field in fields)
                         {
                             columns.Add(FieldText(field.GetValue(record)));
                         }
@@ -170,29 +171,18 @@ namespace Data_Extract
                 {
                     return null;
                 }
-                int i;
                 switch ((FILE_ID)BitConverter.ToUInt16(bytes, 0))
                 {
                     case FILE_ID.PATIENTS_FIL:
                         if (FM_PAT.HeaderFromArray(bytes).id.file_id == (UInt16)FILE_ID.PATIENTS_FIL)
                         {
-                            List<FM_PAT.PAT_RECORD> patients = new List<FM_PAT.PAT_RECORD>();
-                            for (i = FM_PAT.FM_PAT_SIZE; i + FM_PAT.FM_PAT_SIZE <= bytes.Length; i += FM_PAT.FM_PAT_SIZE)
-                            {
-                                patients.Add(FM_PAT.RecordFromArray(Block(bytes, i, FM_PAT.FM_PAT_SIZE)));
-                            }
-                            return patients;
+                            return Records(bytes, FM_PAT.FM_PAT_SIZE, FM_PAT.RecordFromArray);
                         }
                         break;
                     case FILE_ID.SCANS_FIL:
                         if (FM_SCN.HeaderFromArray(bytes).id.file_id == (UInt16)FILE_ID.SCANS_FIL)
                         {
-                            List<FM_SCN.SCAN_RECORD> scans = new List<FM_SCN.SCAN_RECORD>();
-                            for (i = FM_SCN.FM_SCN_SIZE; i + FM_SCN.FM_SCN_SIZE <= bytes.Length; i += FM_SCN.FM_SCN_SIZE)
-                            {
-                                scans.Add(FM_SCN.RecordFromArray(Block(bytes, i, FM_SCN.FM_SCN_SIZE)));
-                            }
-                            return scans;
+                            return Records(bytes, FM_SCN.FM_SCN_SIZE, FM_SCN.RecordFromArray);
                         }
                         break;
                     case FILE_ID.REGIONS_FIL:
@@ -230,11 +220,17 @@ namespace Data_Extract
             return null;
         }
 
-        private static byte[] Block(byte[] bytes, int offset, int size)
+        // Each whole block of size bytes after the header block, read by read
+        private static List<T> Records<T>(byte[] bytes, int size, Func<byte[], T> read)
         {
-            byte[] block = new byte[size];
-            Array.Copy(bytes, offset, block, 0, size);
-            return block;
+            List<T> records = new List<T>();
+            for (int offset = size; offset + size <= bytes.Length; offset += size)
+            {
+                byte[] block = new byte[size];
+                Array.Copy(bytes, offset, block, 0, size);
+                records.Add(read(block));
+            }
+            return records;
         }
 
         // Public fields in declaration order, padding left out
