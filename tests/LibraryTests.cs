@@ -12,8 +12,11 @@ namespace Tests
         static FM_NORM LoadNorms()
         {
             float[] points = { 20, 1.0f, 0.2f, 40, 0.8f, 0.2f, 60, 0.7f, 0.2f };
-            return new FM_NORM(Join(NormHeader((ushort)FILE_ID.NORMALS_FIL, 3),
-                Norm(2, 1, 1, "White", 2, 0, 0, 1.0f, points),
+            byte[] first = Norm(2, 1, 1, "White", 2, 0, 0, 1.0f, points);
+            // a title in the legacy code page, two bytes that UTF-8 would read as one character
+            Put(first, 30, (byte)0xC3);
+            Put(first, 31, (byte)0xA9);
+            return new FM_NORM(Join(NormHeader((ushort)FILE_ID.NORMALS_FIL, 3), first,
                 Norm(3, 1, 1, "White", 2, 2, 0, 1.2f, points),
                 Norm(0, 1, 1, "White", 2, 0, 1, 0.9f, points)));
         }
@@ -32,6 +35,7 @@ namespace Tests
             FM_NORM.NORM_RECORD rec = Query("White", 0);
             Assert.Equal(1, norms.SelectNormal(ref rec));
             Assert.Equal(1.0f, rec.young_ref);
+            Assert.Equal("\u00C3\u00A9", rec.title.TrimEnd('\0'));
             rec = Query("White", 0);
             Assert.Equal(2, norms.SelectNormal(ref rec, true));
             // a pediatric request leaves race out of its key
@@ -73,6 +77,7 @@ namespace Tests
             double t = 0, z = 0, young = 0, age = 0;
             FM_NORM.GetTScoreAndZScore(norm, birth, birth.AddDays(10 * 365.25), 0.8, ref t, ref z, ref young, ref age);
             Assert.Equal(float.MaxValue, z);
+            Assert.Equal(float.MaxValue, age);
             Assert.Equal(-2.0, t, 3);
 
             FM_NORM.NORM_RECORD noYoung = FM_NORM.RecordFromArray(Norm(0, 1, 1, "White", 2, 0, 0, 0, 20, 1, 0.2f, 40, 0.8f, 0.2f));
@@ -121,12 +126,14 @@ namespace Tests
 
             byte[] block = Block(FM_PAT.FM_PAT_SIZE);
             Put(block, Off<FM_PAT.PAT_RECORD>("pat_name"), "SMITH^ANN");
+            Put(block, Off<FM_PAT.PAT_RECORD>("pat_name") + 9, (byte)0xC3);
+            Put(block, Off<FM_PAT.PAT_RECORD>("pat_name") + 10, (byte)0xA9);
             Put(block, Off<FM_PAT.PAT_RECORD>("birthday"), 19500102u);
             Put(block, Off<FM_PAT.PAT_RECORD>("physician"), "DR WHO");
             Put(block, Off<FM_PAT.PAT_RECORD>("lfa_min_bmd"), 0.75);
             Put(block, Off<FM_PAT.PAT_RECORD>("other_pat_ids"), "ID^MRN^48643");
             FM_PAT.PAT_RECORD rec = FM_PAT.RecordFromArray(block);
-            Assert.Equal("SMITH^ANN", rec.pat_name.TrimEnd('\0'));
+            Assert.Equal("SMITH^ANN\u00C3\u00A9", rec.pat_name.TrimEnd('\0'));
             Assert.Equal(19500102u, rec.birthday);
             Assert.Equal("DR WHO", rec.physician.TrimEnd('\0'));
             Assert.Equal(0.75, rec.lfa_min_bmd);
@@ -152,6 +159,8 @@ namespace Tests
 
             byte[] block = Block(FM_SCN.FM_SCN_SIZE);
             Put(block, Off<FM_SCN.SCAN_RECORD>("scan_type"), "BODY");
+            Put(block, Off<FM_SCN.SCAN_RECORD>("technologist"), (byte)0xC3);
+            Put(block, Off<FM_SCN.SCAN_RECORD>("technologist") + 1, (byte)0xA9);
             Put(block, Off<FM_SCN.SCAN_RECORD>("scan_type_no"), (byte)ScanTypeNumber.Body);
             Put(block, Off<FM_SCN.SCAN_RECORD>("scnr_id"), "SCN-42");
             Put(block, Off<FM_SCN.SCAN_RECORD>("rpt_status"), (ushort)3);
@@ -195,14 +204,16 @@ namespace Tests
         [Fact]
         public void LoadKeepsRecordsDropsEmptySlotsAndSumsComplexRegions()
         {
-            FM_REG reg = new FM_REG(Join(RegHeader(3),
-                Region("L2", 1, 1.5f, 2.0f, 0),
+            byte[] l2 = Region("L2", 1, 1.5f, 2.0f, 0);
+            Put(l2, 7, (byte)0xC3);
+            Put(l2, 8, (byte)0xA9);
+            FM_REG reg = new FM_REG(Join(RegHeader(3), l2,
                 new byte[FM_REG.FM_REG_SIZE],
                 Region("NECK", 4, 1.0f, 1.0f, 0x21),
                 Region("", 0, 0.5f, 0.25f, 0x22),
                 Region("", 0, 9f, 9f, 0x31)));
             Assert.Equal(2, reg.records.Count);
-            Assert.Equal("L2", reg.records[0].reg_type);
+            Assert.Equal("L2\u00C3\u00A9", reg.records[0].reg_type);
             Assert.Equal(1.5f, reg.records[0].tot_bon_min);
             Assert.Equal("NECK", reg.records[1].reg_type);
             Assert.Equal(1.5f, reg.records[1].tot_bon_min);
@@ -219,6 +230,7 @@ namespace Tests
             Assert.False(new FM_REG(true).LoadFromArray(wrongId));
             Assert.False(new FM_REG(true).LoadFromArray(Join(RegHeader(1), Region("NECK", 4, 1, 1, 0x21), Region("", 0, 1, 1, 0x21))));
             Assert.True(new FM_REG(true).LoadFromArray(Join(RegHeader(1), Region("L2", 1, 1, 1, 0))));
+            Assert.True(new FM_REG(true).LoadFromArray(RegHeader(0)));
         }
 
         [Fact]
@@ -269,7 +281,12 @@ namespace Tests
             }
             string folder = NewFolder();
             FM_SET set = new FM_SET();
-            Assert.True(set.LoadHeaderFromFile(WriteFile(folder, "SETUP", block)));
+            string path = WriteFile(folder, "SETUP", block);
+            // another program holds the file open for reading only
+            using (File.OpenRead(path))
+            {
+                Assert.True(set.LoadHeaderFromFile(path));
+            }
             Assert.Equal("SCN-42", set.setup.scnr_id);
             Assert.Equal("08 07 06 05 04 03 02 01", set.SHIDtoString());
             Assert.Equal("0807060504030201", set.SHIDtoString(false));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Runtime.InteropServices; // for SizeConst in MarshalAs
 using System.Collections.Generic;
 
@@ -199,14 +200,14 @@ public sealed class FM_NORM
 		{
 			// The reads below must follow the packed field order exactly, because every later
 			// offset depends on the lengths read before it.
-			BinaryReader reader = new BinaryReader(new MemoryStream(bytes));
+			BinaryReader reader = new BinaryReader(new MemoryStream(bytes), Encoding.GetEncoding(1252));
 			NORM_RECORD retrec = new NORM_RECORD();
 
 			retrec.next = reader.ReadUInt16();
 			retrec.prev = reader.ReadUInt16();
 			retrec.enabled = reader.ReadUInt16();
-			// ReadChars decodes bytes as UTF-8 by default. Byte values above 0x7F may therefore
-			// not map one to one, and the later offsets can shift.
+			// ReadChars decodes the legacy code page 1252, one byte per character, so the later
+			// offsets stay in step.
 			retrec.scan = new string(reader.ReadChars(11));
 			retrec.scan_type_no = reader.ReadByte();		// 0-255, lookup in fm_demo.dbn
 			retrec.region = new string(reader.ReadChars(11));
@@ -454,8 +455,8 @@ public sealed class FM_NORM
 				(norm.data_point[idx].age > scan_age && norm.data_point[idx+1].age <= scan_age) )
 				agegrp =  idx;
 		}
-		// no match found - zscore = infinity
-		if (agegrp == -1) zscore=float.MaxValue;
+		// no match found - zscore and pct_age not available
+		if (agegrp == -1) zscore = pct_age = float.MaxValue;
 		else
 		{
 			// age-pt match found, calc on segment
@@ -535,9 +536,8 @@ public sealed class FM_NORM
 		else if(scan_type == (byte)5 || scan_type == (byte)6)	// STM NAP
 		{
 			check = rec.scan;
-			// Fixed-width strings are cut at the first NUL. A NUL at index 0 is not trimmed by
-			// this test.
-			if(check.IndexOf('\0') > 0)
+			// Fixed-width strings are cut at the first NUL, one at index 0 included.
+			if(check.IndexOf('\0') >= 0)
 			{ check = check.Remove(check.IndexOf('\0')); }
 		}
 		if(scan_type == 255)
@@ -549,7 +549,7 @@ public sealed class FM_NORM
 		if(rec.reg_type_no == 255)// using whole-body regions
 		{
 			regionstr = rec.region;
-			if(regionstr.IndexOf('\0') > 0)
+			if(regionstr.IndexOf('\0') >= 0)
 			{ regionstr = regionstr.Remove(regionstr.IndexOf('\0')); }
 		}
 		//
@@ -563,7 +563,7 @@ public sealed class FM_NORM
 		{
 			retrace = rec.race;
 		}
-		if(retrace.IndexOf('\0') > 0) 
+		if(retrace.IndexOf('\0') >= 0) 
 		{ retrace = retrace.Remove(retrace.IndexOf('\0')); }
 		// for expanded title match
 		string rettitle = "";
@@ -571,7 +571,7 @@ public sealed class FM_NORM
 		{
 			rettitle = rec.title;
 		}
-		if(rettitle.IndexOf('\0') > 0) {rettitle = rettitle.Remove(rettitle.IndexOf('\0'));}
+		if(rettitle.IndexOf('\0') >= 0) {rettitle = rettitle.Remove(rettitle.IndexOf('\0'));}
 		//
 		// pediatric criteria for rec key
 		int pediatric = 0;
@@ -589,8 +589,8 @@ public sealed class FM_NORM
 			pediatric = 1;
 		}
 		// Fixed widths and zero padding keep each field in its own position, so two keys are equal
-		// only when every field is equal. Title is left untrimmed, so trailing characters after a
-		// NUL still count.
+		// only when every field is equal. Title is left untrimmed, so trailing blanks before its
+		// first NUL still count.
 		return string.Format("{0}{1:D03}{2,-10}{3:D03}{4,-10}{5:D03}{6}{7:x04}{8,-9}{9,-20}{10}",
 			rec.enabled, 
 			scan_type, check.Trim(), rec.reg_type_no, regionstr.Trim(), rec.data_type, rec.sex, hip_type, 

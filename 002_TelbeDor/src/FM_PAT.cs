@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Runtime.InteropServices; // for SizeConst in MarshalAs
 using System.Collections.Generic;
 
@@ -382,7 +383,7 @@ public sealed class FM_PAT
 		{
 			// The read order must match PAT_RECORD exactly. Each string is a fixed-width field
 			// that keeps its trailing NULs.
-			BinaryReader reader = new BinaryReader(new MemoryStream(bytes));
+			BinaryReader reader = new BinaryReader(new MemoryStream(bytes), Encoding.GetEncoding(1252));
 			PAT_RECORD retrec = new PAT_RECORD();
 
 			retrec.next_name = reader.ReadUInt16();
@@ -394,8 +395,8 @@ public sealed class FM_PAT
 			retrec.last_scn_seq_no = reader.ReadUInt16();
 			retrec.pat_seq_no = reader.ReadUInt16();
 			retrec.upd_count = reader.ReadByte();
-            // Strings are decoded with the reader's default UTF-8. A multibyte sequence in a field
-            // would shift every offset after it.
+            // Strings are decoded in the legacy code page 1252, one byte per character, so each
+            // field takes exactly its width.
             retrec.pat_id = new string(reader.ReadChars((int)LENGTHS.ID + 00));
 			retrec.pat_name = new string(reader.ReadChars((int)LENGTHS.Name));
 			retrec.addr1 = new string(reader.ReadChars((int)LENGTHS.Address));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Runtime.InteropServices;
 
 namespace TelbeDor
@@ -170,13 +171,13 @@ namespace TelbeDor
 		public static REG_RECORD RecordFromArray(Byte[] bytes)
 		{
 			try	{
-				BinaryReader br = new BinaryReader(new MemoryStream(bytes));
+				BinaryReader br = new BinaryReader(new MemoryStream(bytes), Encoding.GetEncoding(1252));
 
 				REG_RECORD rec = new REG_RECORD();
 				rec.next_reg = br.ReadUInt32();
 				rec.reg_seq_no = br.ReadByte();
-				// ReadChars uses the reader's default UTF-8 decoding, so each character is assumed
-				// to be one byte to keep the 48-byte layout in step.
+				// ReadChars decodes the legacy code page 1252, one byte per character, to keep the
+				// 48-byte layout in step.
 				rec.reg_type = new string(br.ReadChars(FM_REG_TYPE_L));
 				rec.shape = br.ReadByte();
 				rec.pos = new FM_REG_IPOS[FM_REG_POINTS];
@@ -310,7 +311,7 @@ namespace TelbeDor
 				br.Dispose();
 
 				// Default
-				cur_reg_rec = (REG_RECORD)records[0];
+				cur_reg_rec = (records.Count > 0) ? (REG_RECORD)records[0] : new REG_RECORD();
 			
 				return fine;
 			} catch (Exception)	{

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Runtime.InteropServices;
 
 namespace TelbeDor
@@ -185,7 +186,7 @@ namespace TelbeDor
 		public static SCAN_RECORD RecordFromArray(Byte[] bytes)
 		{
 			try {
-				BinaryReader br = new BinaryReader(new MemoryStream(bytes));
+				BinaryReader br = new BinaryReader(new MemoryStream(bytes), Encoding.GetEncoding(1252));
 
 				SCAN_RECORD rec = new SCAN_RECORD();
 				rec.next_scan = br.ReadUInt16();
@@ -195,8 +196,8 @@ namespace TelbeDor
 				rec.num_regs = br.ReadByte();
 				rec.daily_scan_seq = br.ReadByte();
 				rec.scan_date = br.ReadUInt32();
-				// ReadChars uses UTF-8 by default, so each stored character is assumed to be one
-				// byte to keep the 128-byte layout aligned.
+				// ReadChars decodes the legacy code page 1252, one byte per stored character, to
+				// keep the 128-byte layout aligned.
 				rec.scan_type = new string(br.ReadChars(FM_SCN_TYPE_L));
 				rec.height = new string(br.ReadChars(6));
 				rec.weight = new string(br.ReadChars(6));

@@ -563,7 +563,7 @@ namespace TelbeDor
             if (!File.Exists(filename))
                 return false;
 
-            var fs = new FileStream(filename, FileMode.Open);
+            var fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
             // The buffer is exactly one marshalled FM_SETUP, 2048 bytes because of the Size on the
             // StructLayout, so only the first record of the file is read and any trailing bytes
             // are ignored.
