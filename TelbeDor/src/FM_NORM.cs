@@ -237,7 +237,6 @@ public sealed class FM_NORM
 			retrec.discrim_value = reader.ReadSingle();
 			retrec.discrim_value_enable = reader.ReadByte();
 			retrec.pediatric = reader.ReadUInt16();			//true/false - true meaning it's a pediatric normals table
-			retrec.padding = new byte[FM_NORM.FM_NORM_SIZE - (11*2 + FM_NORM.FM_NORM_TITLE_L + 35 + FM_NORM.FM_NORM_DATA_PTS * FM_NORM.NORM_POINT_SIZE + RISK_BAND_SIZE * FM_NORM.FM_NORM_RSK_BNDS)];
 			// The 195 bytes read here complete exactly 512 bytes, so the next record in the file
 			// starts on a block boundary.
 			retrec.padding = reader.ReadBytes(FM_NORM.FM_NORM_SIZE - (11*2 + FM_NORM.FM_NORM_TITLE_L + 35 + FM_NORM.FM_NORM_DATA_PTS * FM_NORM.NORM_POINT_SIZE + RISK_BAND_SIZE * FM_NORM.FM_NORM_RSK_BNDS));
@@ -273,7 +272,6 @@ public sealed class FM_NORM
 			retheader.total_recs = reader.ReadUInt16();
 
 			// 512 - 14 leaves 498 padding bytes.
-			retheader.padding = new byte[FM_NORM.FM_NORM_SIZE - (2*7)];
 			retheader.padding = reader.ReadBytes(FM_NORM.FM_NORM_SIZE - (2*7));
 			reader.Dispose();
 			return retheader;
@@ -297,7 +295,6 @@ public sealed class FM_NORM
 
 			BinaryReader reader = new BinaryReader(new MemoryStream(bytes));
 			NORM_HEADER file_header = new NORM_HEADER();
-			NORM_RECORD rec = new NORM_RECORD();
 
 			// A buffer shorter than one block fails before the header is read.
 			if (bytes.Length < FM_NORM.FM_NORM_SIZE) retval = false;
@@ -321,15 +318,14 @@ public sealed class FM_NORM
 			{
 				// Records are stored in file order, so the index i + 1 equals the record number
 				// used by the first, next and prev links.
-				for(int i=0; i<(int)this.header.total_norms; i++)
+				for(int i=0; i<this.header.total_norms; i++)
 				{
 					//...read into proper structure
 					if(reader.BaseStream.Length - reader.BaseStream.Position < FM_NORM.FM_NORM_SIZE)
 						break;
 					// Each block is parsed on its own, so a damaged record becomes a default
 					// record and does not abort the load.
-					rec = RecordFromArray(reader.ReadBytes(FM_NORM.FM_NORM_SIZE));
-					this.records.Add(rec);
+					this.records.Add(RecordFromArray(reader.ReadBytes(FM_NORM.FM_NORM_SIZE)));
 				}
 			}
 			reader.Dispose();
@@ -412,11 +408,11 @@ public sealed class FM_NORM
 		{
 			// On a match, the caller's record is replaced by the whole stored norm, which is why
 			// it is passed by ref.
-			rec = records[(int)retindex];
+			rec = records[retindex];
 			// The return value is the 1-based record number, so 0 stays free to mean none.
-			return (int)retindex + 1; /* index of record 1-n */
+			return retindex + 1; /* index of record 1-n */
 		}
-		return (int)ret; /* return err=0...no record index selected */
+		return ret; /* return err=0...no record index selected */
 	}//SelectNormal
 	
 	/// <summary>return the T, Z, young_pct(age), and agegrp_pct scores of the supplied bmd/norm match</summary>
@@ -460,17 +456,17 @@ public sealed class FM_NORM
 		else
 		{
 			// age-pt match found, calc on segment
-			norm_avg   = DxaMath.YValueOnLine((double)norm.data_point[agegrp].age, 
-				(double)norm.data_point[agegrp].bmd, 
-				(double)norm.data_point[agegrp+1].age, 
-				(double)norm.data_point[agegrp+1].bmd, 
-				(double)scan_age);
+			norm_avg   = DxaMath.YValueOnLine(norm.data_point[agegrp].age, 
+				norm.data_point[agegrp].bmd, 
+				norm.data_point[agegrp+1].age, 
+				norm.data_point[agegrp+1].bmd, 
+				scan_age);
 			// SD is interpolated linearly by age, the same way as the mean.
-			norm_sd    = DxaMath.YValueOnLine((double)norm.data_point[agegrp].age, 
-				(double)norm.data_point[agegrp].stdev, 
-				(double)norm.data_point[agegrp+1].age, 
-				(double)norm.data_point[agegrp+1].stdev, 
-				(double)scan_age);
+			norm_sd    = DxaMath.YValueOnLine(norm.data_point[agegrp].age, 
+				norm.data_point[agegrp].stdev, 
+				norm.data_point[agegrp+1].age, 
+				norm.data_point[agegrp+1].stdev, 
+				scan_age);
 
 			// When no usable reference exists, float.MaxValue is the "not available" marker
 			// instead of an infinite or NaN result.
@@ -484,7 +480,7 @@ public sealed class FM_NORM
 				// This uses half the interpolated SD. For example, bmd 0.8, mean 1.0 and stored SD
 				// 0.2 give (0.8 - 1.0) / 0.1 = -2.0.
 				zscore 	 = (bmd - norm_avg) / (norm_sd/2.0);
-				pct_age = 100.0 * (double)(bmd) / norm_avg;
+				pct_age = 100.0 * bmd / norm_avg;
 			}
 		}
 
@@ -497,10 +493,10 @@ public sealed class FM_NORM
 		}
 		else
 		{
-			pct_young=	100.0 * (double)(bmd) / young_val;
+			pct_young=	100.0 * bmd / young_val;
 			// For example, young_ref 1.0, stored SD 0.24 and bmd 0.88 give -0.12 / 0.12 = -1.0 and
 			// pct_young 88.
-			tscore	= (bmd - young_val) / (double)(y1stdev);
+			tscore	= (bmd - young_val) / y1stdev;
 		}
 
 	}//GetTScoreAndZScore
@@ -518,7 +514,7 @@ public sealed class FM_NORM
 		{	yamvalue=float.MaxValue; return; }
 
 		// For example, bmd 0.9 against young_ref 1.2 gives 75.0.
-		yamvalue = 100.0 * (double)(bmd) / young_val;
+		yamvalue = 100.0 * bmd / young_val;
 	}//GetYamValue
 
 	/// <summary>return the unique key string of a norm record</summary>

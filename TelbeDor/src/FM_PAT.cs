@@ -207,7 +207,7 @@ public sealed class FM_PAT
 
 	// *** ALPHA_LIST is the packed-struct .DBN header subrecord of PAT_HEADER
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential,
-        Pack = 1, Size = 27*(int)sizeof(UInt16))]// = 54
+        Pack = 1, Size = 27*sizeof(UInt16))]// = 54
     public struct ALPHA_LIST
     {
         /// <summary>
@@ -317,7 +317,6 @@ public sealed class FM_PAT
 				readlist.Add(reader.ReadUInt16());
 			retheader.bsearch_name = reader.ReadUInt16();
 			retheader.bsearch_id = reader.ReadUInt16();
-			retheader.padding = new byte[FM_PAT.FM_PAT_SIZE - (4 + 8*2 + 54)];
 			// The 950 bytes read here bring the header to exactly 1024.
 			retheader.padding = reader.ReadBytes(FM_PAT.FM_PAT_SIZE - (4 + 8*2 + 54));
             reader.Dispose();
@@ -397,7 +396,7 @@ public sealed class FM_PAT
 			retrec.upd_count = reader.ReadByte();
             // Strings are decoded in the legacy code page 1252, one byte per character, so each
             // field takes exactly its width.
-            retrec.pat_id = new string(reader.ReadChars((int)LENGTHS.ID + 00));
+            retrec.pat_id = new string(reader.ReadChars((int)LENGTHS.ID));
 			retrec.pat_name = new string(reader.ReadChars((int)LENGTHS.Name));
 			retrec.addr1 = new string(reader.ReadChars((int)LENGTHS.Address));
 			retrec.addr2 = new string(reader.ReadChars((int)LENGTHS.Address));
@@ -445,7 +444,6 @@ public sealed class FM_PAT
 			// The DICOM_ID width is 65, the same as StudyUID, so the offsets agree with the
 			// struct's declaration.
 			retrec.other_pat_ids = new string(reader.ReadChars((int)LENGTHS.DICOM_ID));
-			retrec.padding = new byte[(int)LENGTHS.PADDING];
 			// The final 124 padding bytes complete the 1024-byte record.
 			retrec.padding = reader.ReadBytes((int)LENGTHS.PADDING);
 			reader.Dispose();

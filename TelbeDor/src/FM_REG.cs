@@ -154,14 +154,14 @@ namespace TelbeDor
 		{
 			// Keeps the quadrant nibble and replaces the sequence nibble; cri 0x25 with val 7
 			// gives 0x75.
-			return (Byte)((cri & 0x0F) | (Byte)((val & 0x0F) << 4));
+			return (Byte)((cri & 0x0F) | ((val & 0x0F) << 4));
 		}
 
 		public Byte MakeComplexQuadNo(Byte cri, Byte val)
 		{
 			// Keeps the sequence nibble and replaces the quadrant nibble; cri 0x25 with val 7
 			// gives 0x27.
-			return (Byte)((cri & 0xF0) | (Byte)(val & 0x0F));
+			return (Byte)((cri & 0xF0) | (val & 0x0F));
 		}
 
 		/// <summary>
@@ -227,7 +227,6 @@ namespace TelbeDor
 				head.first_free = br.ReadUInt32();
 				head.total_regs = br.ReadUInt32();
 				head.total_recs = br.ReadUInt32();
-				head.padding = new Byte[32];
 				head.padding = br.ReadBytes(32);
 
 				br.Dispose();
@@ -245,7 +244,6 @@ namespace TelbeDor
 		{
 			try	{
 				bool fine = true;
-				Byte[] buffer = new Byte[FM_REG_SIZE];
 			
 				records = new System.Collections.Generic.List<FM_REG.REG_RECORD>();
 
@@ -277,8 +275,7 @@ namespace TelbeDor
 						if (((br.BaseStream.Length - br.BaseStream.Position) < FM_REG_SIZE)) {
 							break;
 						}
-						buffer = br.ReadBytes(FM_REG_SIZE);
-						next_record = RecordFromArray(buffer);
+						next_record = RecordFromArray(br.ReadBytes(FM_REG_SIZE));
 						// A nonzero info byte marks a complex region whose following sub-records
 						// are consumed here, so they are never counted as separate regions.
 						if (next_record.ComplexRegionInfo != 0) {
@@ -287,8 +284,7 @@ namespace TelbeDor
 									fine = false;
 									break;
 								}
-								buffer = br.ReadBytes(FM_REG_SIZE);
-								next_sub_record = RecordFromArray(buffer);
+								next_sub_record = RecordFromArray(br.ReadBytes(FM_REG_SIZE));
 								// Only sub-records with the same sequence number add their
 								// results; the others are still read and skipped.
 								if (GetComplexSeqNo(next_record.ComplexRegionInfo) == GetComplexSeqNo(next_sub_record.ComplexRegionInfo)) {
@@ -311,7 +307,7 @@ namespace TelbeDor
 				br.Dispose();
 
 				// Default
-				cur_reg_rec = (records.Count > 0) ? (REG_RECORD)records[0] : new REG_RECORD();
+				cur_reg_rec = (records.Count > 0) ? records[0] : new REG_RECORD();
 			
 				return fine;
 			} catch (Exception)	{

@@ -169,7 +169,6 @@ namespace TelbeDor
 				head.total_scans = br.ReadUInt16();
 				head.total_recs = br.ReadUInt16();
 				head.last_fixed = br.ReadUInt16();
-				head.padding = new Byte[114];
 				head.padding = br.ReadBytes(114);
 
 				br.Dispose();
@@ -222,7 +221,6 @@ namespace TelbeDor
 				rec.QuickScanStissueCompOK = br.ReadUInt16();
 				rec.scan_speed = br.ReadUInt16();					
 				rec.rpt_status = br.ReadUInt16();
-				rec.padding = new Byte[3];
 				rec.padding = br.ReadBytes(3);
 
 				br.Dispose();

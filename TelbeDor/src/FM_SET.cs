@@ -627,14 +627,14 @@ namespace TelbeDor
             // 02 03 04 05 06 07 08 at indexes 0 to 7 the text is "08 07 06 05 04 03 02 01", or
             // "0807060504030201" without spaces.
             return string.Format(format,
-                (UInt32)setup.shid[7],
-                (UInt32)setup.shid[6],
-                (UInt32)setup.shid[5],
-                (UInt32)setup.shid[4],
-                (UInt32)setup.shid[3],
-                (UInt32)setup.shid[2],
-                (UInt32)setup.shid[1],
-                (UInt32)setup.shid[0]); /* ordering by most significant byte */
+                setup.shid[7],
+                setup.shid[6],
+                setup.shid[5],
+                setup.shid[4],
+                setup.shid[3],
+                setup.shid[2],
+                setup.shid[1],
+                setup.shid[0]); /* ordering by most significant byte */
         }
     }
 }
