@@ -16,7 +16,7 @@ public sealed class FM_NORM
 {
 	// *** NORM_HEADER is the packed-struct header of each norm in .DBN
 	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential,
-		Pack = 1, Size = 512)]
+		Pack = 1, Size = FM_NORM.FM_NORM_SIZE)]
 	public struct NORM_HEADER
 	{
 		/// <summary>
@@ -52,7 +52,7 @@ public sealed class FM_NORM
 
     // *** NORM_POINT is the packed-struct data_point subrecord of NORM_RECORD
 	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential,
-		Pack = 1, Size = 9)]
+		Pack = 1, Size = FM_NORM.NORM_POINT_SIZE)]
 	public struct NORM_POINT
 	{
         /// <summary>
@@ -66,7 +66,7 @@ public sealed class FM_NORM
 	
 	// *** RISK_BAND is the packed-struct risk_band subrecord of NORM_RECORD
 	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential,
-		Pack = 1, Size = 19)]
+		Pack = 1, Size = FM_NORM.RISK_BAND_SIZE)]
 	public struct RISK_BAND
 	{
 		/// <summary>
@@ -81,7 +81,7 @@ public sealed class FM_NORM
 	//
 	// *** NORM_RECORD is the packed-struct for each .DBN nor file-offset
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential,
-        Pack = 1, Size = 512)]
+        Pack = 1, Size = FM_NORM.FM_NORM_SIZE)]
     public struct NORM_RECORD
 	{
         /// <summary>
@@ -120,7 +120,7 @@ public sealed class FM_NORM
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = FM_NORM.FM_NORM_DATA_PTS * FM_NORM.NORM_POINT_SIZE)]
         public FM_NORM.NORM_POINT[] data_point;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = FM_NORM.FM_NORM_RSK_BNDS * (FM_NORM.FM_NORM_RSK_LAB_L + 4))]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = FM_NORM.FM_NORM_RSK_BNDS * FM_NORM.RISK_BAND_SIZE)]
         public FM_NORM.RISK_BAND[] risk_band;
 
         /// <summary>
@@ -143,7 +143,7 @@ public sealed class FM_NORM
         /// The fixed part is 22 + 21 + 35 + 144 + 95 = 317 bytes, which leaves 195 bytes of padding
         /// to fill 512.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = FM_NORM.FM_NORM_SIZE - (11*2 + FM_NORM.FM_NORM_TITLE_L + 35 + FM_NORM.FM_NORM_DATA_PTS * FM_NORM.NORM_POINT_SIZE + FM_NORM.FM_NORM_RSK_BNDS * (FM_NORM.FM_NORM_RSK_LAB_L+4)))]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = FM_NORM.FM_NORM_SIZE - (11*2 + FM_NORM.FM_NORM_TITLE_L + 35 + FM_NORM.FM_NORM_DATA_PTS * FM_NORM.NORM_POINT_SIZE + FM_NORM.FM_NORM_RSK_BNDS * FM_NORM.RISK_BAND_SIZE))]
         public byte[] padding;
 	}
 	
@@ -521,28 +521,28 @@ public sealed class FM_NORM
 	public static string RecordKey(NORM_RECORD rec, FM_MODE mode, bool pedflag=false)
 	{
 		string check = "";
-		int scan_type = rec.scan_type_no;
+		ScanTypeNumber scan_type = (ScanTypeNumber)rec.scan_type_no;
 		int hip_type = 0;
 		// Several scan types fold onto shared codes so that variants of one scan share the same
 		// norm tables.
-		if(scan_type == 22) scan_type=1; //SpineAP-Series
-		else if(scan_type == 2 || scan_type == 3) scan_type=255; //SpineLATN3-3
-		else if(scan_type == 14 || scan_type == 15) scan_type=253;//HipUNILAT-3/6
-		else if(scan_type == 23 || scan_type == 24) scan_type=251;//HipAxialSL-m/f
-		else if(scan_type == (byte)5 || scan_type == (byte)6)	// STM NAP
+		if(scan_type == ScanTypeNumber.APSpine_Angulated) scan_type=ScanTypeNumber.APSpine;
+		else if(scan_type == ScanTypeNumber.Hip_Left || scan_type == ScanTypeNumber.Hip_Right) scan_type=ScanTypeNumber.Normals_Hip;
+		else if(scan_type == ScanTypeNumber.FA_Left_XR_HA || scan_type == ScanTypeNumber.FA_Right_XR_HA) scan_type=ScanTypeNumber.Normals_FA_HA;
+		else if(scan_type == ScanTypeNumber.Heel_Left || scan_type == ScanTypeNumber.Heel_Right) scan_type=ScanTypeNumber.Normals_Heel;
+		else if(scan_type == ScanTypeNumber.Research || scan_type == ScanTypeNumber.SmallSubject)
 		{
 			check = rec.scan;
 			// Fixed-width strings are cut at the first NUL, one at index 0 included.
 			if(check.IndexOf('\0') >= 0)
 			{ check = check.Remove(check.IndexOf('\0')); }
 		}
-		if(scan_type == 255)
+		if(scan_type == ScanTypeNumber.Normals_Hip)
 		{
 			hip_type = rec.post_22_hip;
 		}
 
 		string regionstr = "";
-		if(rec.reg_type_no == 255)// using whole-body regions
+		if(rec.reg_type_no == (byte)REG_TYPE_NO.FM_REG_SPCL_REG)// using whole-body regions
 		{
 			regionstr = rec.region;
 			if(regionstr.IndexOf('\0') >= 0)
@@ -589,7 +589,7 @@ public sealed class FM_NORM
 		// first NUL still count.
 		return string.Format("{0}{1:D03}{2,-10}{3:D03}{4,-10}{5:D03}{6}{7:x04}{8,-9}{9,-20}{10}",
 			rec.enabled, 
-			scan_type, check.Trim(), rec.reg_type_no, regionstr.Trim(), rec.data_type, rec.sex, hip_type, 
+			(byte)scan_type, check.Trim(), rec.reg_type_no, regionstr.Trim(), rec.data_type, rec.sex, hip_type, 
 			retrace.Trim(), rettitle, pediatric);
 	}//RecordKey
 	

@@ -189,7 +189,7 @@ public sealed class FM_PAT
         /// Changing any field width means changing this padding too, or the struct no longer fills
         /// exactly 1024 bytes.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 124)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)FM_PAT.LENGTHS.PADDING)]
         public byte[] padding;
 	}
 	
@@ -246,7 +246,7 @@ public sealed class FM_PAT
 
     // *** PAT_HEADER is the packed-struct header of each pat in .DBN
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential,
-        Pack = 1, Size = 1024)]
+        Pack = 1, Size = FM_PAT.FM_PAT_SIZE)]
     public struct PAT_HEADER
     {
         /// <summary>

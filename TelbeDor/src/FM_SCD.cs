@@ -351,14 +351,14 @@ namespace TelbeDor
 				head.no_soft_tissue = br.ReadUInt16();                          // 2
 				head.analysis_flags = br.ReadInt16();                           // 2
 				// Four calibration constants of 4 bytes each follow, 16 bytes in all.
-				head.t_cons = new float[4];                                     // (210)
+				head.t_cons = new float[FM_SCD_CAL_MAX_T_CONS];                                     // (210)
 				for (int i = 0; i < FM_SCD_CAL_MAX_T_CONS; i++) {
 					head.t_cons[i] = br.ReadSingle();
 				}
 				head.fat_factor = br.ReadSingle();                              // 4
 				head.lean_factor = br.ReadSingle();				                // 4 (234)
 				// Seven 2-byte normal record numbers follow, 14 bytes in all.
-				head.normal_rec_num = new UInt16[7];					
+				head.normal_rec_num = new UInt16[FM_SCD_MAX_NORMS];					
 				for (int i = 0; i < FM_SCD_MAX_NORMS; i++) {
 					head.normal_rec_num[i] = br.ReadUInt16();
 				}
