@@ -352,30 +352,30 @@ public sealed class FM_NORM
 		
 		// The pediatric key leaves out race and title, so any pediatric table with the same scan,
 		// region, type and sex matches.
-		string ipt = RecordKey(rec, FM_MODE.MODE_PED);
+		string key = RecordKey(rec, FM_MODE.MODE_PED);
 		// find index of matching pediatric normal
-		int temp;
+		int recno;
 		int retindex = -1;
 		// The pediatric chain is searched only when the caller's record is itself marked
 		// pediatric.
 		if(rec.pediatric == 1)
 		{
-			temp = this.header.first;
-			// The bound on temp guards against a link that points past the loaded records. A link
+			recno = this.header.first;
+			// The bound on recno guards against a link that points past the loaded records. A link
 			// cycle would still loop without end.
-			while((temp > 0) && (temp <= records.Count) && retindex < 0)
+			while((recno > 0) && (recno <= records.Count) && retindex < 0)
 			{
-				if(records[temp-1].pediatric == 0)
+				if(records[recno-1].pediatric == 0)
 				{
-					temp = records[temp-1].next;
+					recno = records[recno-1].next;
 					continue;
 				}
-				if((RecordKey(records[temp-1],FM_MODE.MODE_PED).Equals(ipt)))
+				if((RecordKey(records[recno-1],FM_MODE.MODE_PED).Equals(key)))
 				{
-					retindex = temp-1;
+					retindex = recno-1;
 					break;
 				}
-				temp = records[temp-1].next;
+				recno = records[recno-1].next;
 			}
 		}
 		// 
@@ -384,23 +384,23 @@ public sealed class FM_NORM
 		{
 			// This fallback requires race to match exactly. Because the key also carries the
 			// pediatric flag, a pediatric request can still only match a pediatric table here.
-			ipt = RecordKey(rec, FM_MODE.MODE_EXACT);
+			key = RecordKey(rec, FM_MODE.MODE_EXACT);
 			// find record_no of matching normal
-			temp = this.header.first;
-			while((temp > 0) && (temp <= records.Count) && retindex < 0)
+			recno = this.header.first;
+			while((recno > 0) && (recno <= records.Count) && retindex < 0)
 			{
-				if((RecordKey(records[temp-1],FM_MODE.MODE_EXACT).Equals(ipt)))
+				if((RecordKey(records[recno-1],FM_MODE.MODE_EXACT).Equals(key)))
 				{
 					// YamValue picks a YAM table (by_t_score == 2), and otherwise any table that
 					// is not a YAM table.
-					if((YamValue && records[temp-1].by_t_score == 2) || 
-						(!YamValue && records[temp-1].by_t_score != 2))
+					if((YamValue && records[recno-1].by_t_score == 2) || 
+						(!YamValue && records[recno-1].by_t_score != 2))
 					{
-						retindex = temp-1;
+						retindex = recno-1;
 						break;
 					}
 				}
-				temp = records[temp-1].next;
+				recno = records[recno-1].next;
 			}
 		}
 		/* if not null, copy into rec */
@@ -520,7 +520,7 @@ public sealed class FM_NORM
 	/// <summary>return the unique key string of a norm record</summary>
 	public static string RecordKey(NORM_RECORD rec, FM_MODE mode, bool pedflag=false)
 	{
-		string check = "";
+		string scanstr = "";
 		ScanTypeNumber scan_type = (ScanTypeNumber)rec.scan_type_no;
 		int hip_type = 0;
 		// Several scan types fold onto shared codes so that variants of one scan share the same
@@ -531,10 +531,10 @@ public sealed class FM_NORM
 		else if(scan_type == ScanTypeNumber.Heel_Left || scan_type == ScanTypeNumber.Heel_Right) scan_type=ScanTypeNumber.Normals_Heel;
 		else if(scan_type == ScanTypeNumber.Research || scan_type == ScanTypeNumber.SmallSubject)
 		{
-			check = rec.scan;
+			scanstr = rec.scan;
 			// Fixed-width strings are cut at the first NUL, one at index 0 included.
-			if(check.IndexOf('\0') >= 0)
-			{ check = check.Remove(check.IndexOf('\0')); }
+			if(scanstr.IndexOf('\0') >= 0)
+			{ scanstr = scanstr.Remove(scanstr.IndexOf('\0')); }
 		}
 		if(scan_type == ScanTypeNumber.Normals_Hip)
 		{
@@ -589,7 +589,7 @@ public sealed class FM_NORM
 		// first NUL still count.
 		return string.Format("{0}{1:D03}{2,-10}{3:D03}{4,-10}{5:D03}{6}{7:x04}{8,-9}{9,-20}{10}",
 			rec.enabled, 
-			(byte)scan_type, check.Trim(), rec.reg_type_no, regionstr.Trim(), rec.data_type, rec.sex, hip_type, 
+			(byte)scan_type, scanstr.Trim(), rec.reg_type_no, regionstr.Trim(), rec.data_type, rec.sex, hip_type, 
 			retrace.Trim(), rettitle, pediatric);
 	}//RecordKey
 	

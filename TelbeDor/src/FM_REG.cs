@@ -279,7 +279,7 @@ namespace TelbeDor
 						// A nonzero info byte marks a complex region whose following sub-records
 						// are consumed here, so they are never counted as separate regions.
 						if (next_record.ComplexRegionInfo != 0) {
-							for (byte mainNdx = 1; mainNdx < MaxComplexParts; mainNdx++) {
+							for (byte partNdx = 1; partNdx < MaxComplexParts; partNdx++) {
 								if (((br.BaseStream.Length - br.BaseStream.Position) < FM_REG_SIZE)) {
 									fine = false;
 									break;
